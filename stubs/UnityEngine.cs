@@ -87,15 +87,15 @@ public static class Physics {
 	public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float distance) {
 		hitInfo = new RaycastHit();
 		float best = float.MaxValue;
-		foreach(GameObject g in Application.scene)
+		foreach(Collider c in Application.scene.Select(g => g.GetComponent<Collider>()).Where(c => c != null))
 		{
-			Vector3 p = g.transform.position;
+			Vector3 p = c.transform.position;
 			float near = 0, far = distance;
-			if(g.GetComponent<Collider>() != null && Slab(origin.x - p.x, direction.x, ref near, ref far) && Slab(origin.y - p.y, direction.y, ref near, ref far)
+			if(Slab(origin.x - p.x, direction.x, ref near, ref far) && Slab(origin.y - p.y, direction.y, ref near, ref far)
 				&& Slab(origin.z - p.z, direction.z, ref near, ref far) && near > 0 && near < best)
 			{
 				best = near;
-				hitInfo.collider = g.GetComponent<Collider>();
+				hitInfo.collider = c;
 			}
 		}
 		return hitInfo.collider != null;
