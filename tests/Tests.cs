@@ -87,13 +87,22 @@ public class Tests {
 
 	[Fact]
 	public void BlobsOfAColourConnectAndFourDissolve() {
+		Drop("BlueBlob", "Right");
+		Drop("GreenBlob", "Right");
 		ColorBlob left = Drop("RedBlob", "Left", "Left");
 		Drop("RedBlob");
+		ColorBlob green = Drop("GreenBlob");
 		Drop("RedBlob", "Left");
 		Drop("RedBlob", "Left");
 		Assert.True(Live(left));
-		Run(11);
+		Drop("GreenBlob", "Right");
+		Run(1);
 		Assert.False(Live(left));
+		// the green that fell away from its pair counts with it no more: three greens stay
+		Drop("GreenBlob", "Right");
+		Drop("BlueBlob");
+		Run(11);
+		Assert.True(Live(green));
 	}
 
 	[Fact]

@@ -212,6 +212,9 @@ public class ColorBlob : MonoBehaviour {
 	public void Awake()
 	{
 		isSleeping = false;
+		provisoryConnectedBlobs.Clear();
+		connectedBlobs.Clear();
+		bossBlob = null;
 	}
 
 	public void SetControl(bool pCanControl)
