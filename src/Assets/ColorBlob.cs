@@ -56,7 +56,6 @@ public class ColorBlob : MonoBehaviour {
 		{
 			provisoryConnectedBlobs.Add(this);
 
-			Physics.Raycast(transform.position, -Vector3.up, out hitDown, raycastDistance);
 			if(Physics.Raycast(transform.position, -Vector3.up, out hitDown, raycastDistance))
 				if(hitDown.collider.tag == transform.tag)
 					provisoryConnectedBlobs.Add(hitDown.collider.GetComponent("ColorBlob") as ColorBlob);
@@ -91,7 +90,7 @@ public class ColorBlob : MonoBehaviour {
 		}
 
 		RaycastHit hit;
-		if(Physics.Raycast(transform.position, -Vector3.up, out hit, 0.66f) && !isSleeping)
+		if(Physics.Raycast(transform.position, -Vector3.up, out hit, raycastDistance) && !isSleeping)
 		{	
 			ColorBlob otherBlob = hit.collider.GetComponent("ColorBlob") as ColorBlob;
 			if(otherBlob.isSleeping)
