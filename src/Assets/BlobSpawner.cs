@@ -59,22 +59,22 @@ public class BlobSpawner : MonoBehaviour {
 
 		if(Time.time > nextDisolve || disolving)
 		{
-			bool soulsExchanged = false;
+			bool blobsDisolved = false;
 
 			List<ColorBlob> spawnListCopy = ColorBlob.copyBlobList(spawnedBlobs);
 			foreach(ColorBlob blob in spawnListCopy)
 			{
 				if(blob.Disolve())
 				{
-					soulsExchanged = true;
+					blobsDisolved = true;
 				}
 			}
 
-			if(soulsExchanged)
+			if(blobsDisolved)
 			{
-				foreach(ColorBlob sleep in spawnedBlobs)
+				foreach(ColorBlob blob in spawnedBlobs)
 				{
-					sleep.Awake();
+					blob.Awake();
 				} 
 			}
 
